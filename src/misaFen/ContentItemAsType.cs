@@ -11,6 +11,7 @@ namespace misaFen
 		ImageText = 2,
 		Hyperlink = 3,
 		PDF = 4,
-		EAN13 = 5
+		EAN13 = 5,
+		Url = Default
 	}
 }

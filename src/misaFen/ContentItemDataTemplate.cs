@@ -9,6 +9,10 @@ namespace misaFen
 		None = 0,
 		Table = 1,
 		Row = 2,
-		Column = 3
+		Column = 3,
+		none = None,
+		DataList = Table,
+		DataTable = Row,
+		DataItem = Column
 	}
 }

@@ -10,6 +10,10 @@ namespace misaFen
 		Header = 1,
 		Footer = 2,
 		HeaderFirstPage = 3,
-		FooterFirstPage = 4
+		FooterFirstPage = 4,
+		body = Text,
+		Page = Text,
+		HeaderOdd = HeaderFirstPage,
+		FooterOdd = FooterFirstPage
 	}
 }

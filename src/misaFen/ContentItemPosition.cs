@@ -8,6 +8,7 @@ namespace misaFen
 	{
 		Normal = 0,
 		AbsolutePage = 1,
-		AbsolutePosition = 2
+		AbsolutePosition = 2,
+		relative = Normal
 	}
 }

@@ -25,6 +25,16 @@ namespace misaFen
 		DataRow = 16,
 		DataColumnTitle = 17,
 		DataItemValue = 18,
-		Object = 19
+		Object = 19,
+		TextItem = Text,
+		Document = Section,
+		Page = PageBreak,
+		Link = Hyperlink,
+		EmbeddedPDF = PDF,
+		MultilineParagraph = ImageText,
+		Break = LineBreak,
+		NewParagraph = LineBreakIf,
+		DataCell = Column,
+		DataField = DataItemValue
 	}
 }

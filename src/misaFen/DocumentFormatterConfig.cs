@@ -5,7 +5,6 @@ using MigraDoc.DocumentObjectModel;
 using MigraDoc.DocumentObjectModel.Shapes;
 using MigraDoc.DocumentObjectModel.Tables;
 using System.IO;
-using misaFen.ContextMenu;
 using System.Runtime.Serialization;
 
 namespace misaFen
@@ -56,7 +55,7 @@ namespace misaFen
 
             // A DataList repeats its children once per table, with ci holding that table's name
             // and column data.
-            if ((int)item.template == (int)ContentItemTemplate.DataList)
+            if ((int)item.template == (int)ContentItemDataTemplate.DataList)
             {
                 List<ContentTable> tables = (List<ContentTable>)dataobject;
                 int k = 0;
@@ -77,7 +76,7 @@ namespace misaFen
                     k += 1;
                 }
             }
-            else if ((int)item.template == (int)ContentItemTemplate.DataTable)
+            else if ((int)item.template == (int)ContentItemDataTemplate.DataTable)
             {
                 // Reset so cell numbering restarts for each table and again after each row below.
                 datacolumnindex = -1;
@@ -100,7 +99,7 @@ namespace misaFen
                     k += 1;
                 }
             }
-            else if ((int)item.template == (int)ContentItemTemplate.DataItem)
+            else if ((int)item.template == (int)ContentItemDataTemplate.DataItem)
             {
                 // A DataItem repeats its children once per cell of the row, with k as the column
                 // position.
@@ -146,9 +145,9 @@ namespace misaFen
             {
                 // Counts of each template kind among these siblings, passed on so AddDataItems can
                 // split the data between them.
-                int trenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemTemplate.DataList).Count();
-                int irenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemTemplate.DataTable).Count();
-                int rrenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemTemplate.DataItem).Count();
+                int trenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataList).Count();
+                int irenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataTable).Count();
+                int rrenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataItem).Count();
 
                 // One counter shared by all three template kinds; it advances by one for every
                 // template item whatever its kind.
@@ -161,17 +160,17 @@ namespace misaFen
                     {
                         AddItemToDocument(item, parent, dataobject);
                     }
-                    else if ((int)item.template == (int)ContentItemTemplate.DataList)
+                    else if ((int)item.template == (int)ContentItemDataTemplate.DataList)
                     {
                         // A DataList nested under a row takes the row's tables; at the top level
                         // the data is already the table list.
                         AddDataItems(item, parent, (dataobject is List<ContentTable>) ? dataobject : ((ContentRow)dataobject).tables, trenderedtemplatecount, templateindex += 1);
                     }
-                    else if ((int)item.template == (int)ContentItemTemplate.DataTable)
+                    else if ((int)item.template == (int)ContentItemDataTemplate.DataTable)
                     {
                         AddDataItems(item, parent, dataobject, irenderedtemplatecount, templateindex += 1);
                     }
-                    else if ((int)item.template == (int)ContentItemTemplate.DataItem)
+                    else if ((int)item.template == (int)ContentItemDataTemplate.DataItem)
                     {
                         AddDataItems(item, parent, dataobject, rrenderedtemplatecount, templateindex += 1);
                     }

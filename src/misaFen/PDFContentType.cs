@@ -9,6 +9,10 @@ namespace misaFen
         Image,
         Hyperlink,
         Title1,
-        Title2
+        Title2,
+        URL = Hyperlink,
+        DocumentTitle = Title1,
+        Title = Title2,
+        ListTitle = Title2
     }
 }

@@ -1,4 +1,3 @@
-using misaFen.ContextMenu;
 using PdfSharp.Pdf;
 using System;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ namespace misaFen
     using System.IO;
     using System.Windows.Media.Imaging;
     using Newtonsoft.Json;
+    using PdfSharp;
     using PdfSharp.Pdf;
     using PdfSharp.Drawing;
     using PdfSharp.Drawing.BarCodes;
@@ -139,7 +140,7 @@ namespace misaFen
                 TextLocation = TextLocation.Below
             };
 
-            XFont barCodeFont = new XFont("Courier New", barcodePage.Width.Point / 24, XFontStyle.Regular);
+            XFont barCodeFont = new XFont("Courier New", barcodePage.Width.Point / 24, XFontStyleEx.Regular);
             xGraphics.DrawBarCode(ean13, XBrushes.Black, barCodeFont, new XPoint(0.5, 0.5));
 
             PDFImage.Save(PFDImage, false);

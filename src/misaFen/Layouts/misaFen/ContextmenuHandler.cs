@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.Script.Serialization;
 
-using misaFen.ContextMenu;
 
 namespace misaFen.Layouts.misaFen
 {

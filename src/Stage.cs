@@ -1,0 +1,8 @@
+internal enum Stage
+{
+    Class,
+    ValueType,
+    Array,
+    Pointer,
+    ByRef
+}
