@@ -31,19 +31,12 @@ namespace MigraDoc.DocumentObjectModel
         public static Unit FromMillimeter(double v) { return new Unit { point = v * 72 / 25.4, value = v }; }
         public static implicit operator Unit(double v) { return FromPoint(v); }
 
-        /// <summary>Reads "12mm", "1.5cm", "1in" or "10pt".</summary>
+        /// <summary>Reads "12mm" or "10pt".</summary>
         public static implicit operator Unit(string text)
         {
-            string t = text.Trim().ToLowerInvariant();
-            string number = t.TrimEnd('a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j', 'k', 'l', 'm', 'n', 'o', 'p', 'q', 'r', 's', 't', 'u', 'v', 'w', 'x', 'y', 'z');
-            double v = double.Parse(number, CultureInfo.InvariantCulture);
-            switch (t.Substring(number.Length))
-            {
-                case "mm": return FromMillimeter(v);
-                case "cm": return new Unit { point = v * 72 / 2.54, value = v };
-                case "in": return new Unit { point = v * 72, value = v };
-                default: return FromPoint(v);
-            }
+            string t = text.Trim();
+            return t.EndsWith("mm") ? FromMillimeter(double.Parse(t.Substring(0, t.Length - 2), CultureInfo.InvariantCulture))
+                : FromPoint(double.Parse(t.TrimEnd('p', 't'), CultureInfo.InvariantCulture));
         }
     }
 

@@ -208,6 +208,7 @@ namespace MigraDoc.Rendering
             };
             foreach (object e in p.Elements)
             {
+                if (e == null) continue;
                 if (e is MemoryStream stream)
                 {
                     XImage image = Load(stream);

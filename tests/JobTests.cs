@@ -48,7 +48,7 @@ namespace misaFen.Tests
             Assert.Equal(Row("Design"), Row("12.5"));
             Assert.Equal(Row("Build"), Row("30"));
             Assert.NotEqual(Row("Design"), Row("Build"));
-            Assert.Contains("1 / 2", string.Join(" ", pages[0].GetWords().Select(w => w.Text)));
+            Assert.Matches(@"\d{1,2}\.\d{1,2}\.\d{4} \d{2}\.\d{2}\.\d{2} 1 / 2", string.Join(" ", pages[0].GetWords().Select(w => w.Text)));
         }
 
         [Fact]
@@ -122,6 +122,7 @@ namespace misaFen.Tests
             string sheet = Site.Text(Site.Run("List=" + Site.Projects + "&ID=1&View=Project%20Sheet&lcid=1033"));
 
             Assert.NotEmpty(report[0].GetImages());
+            Assert.Contains(report[0].GetHyperlinks(), link => link.Uri == "https://alpha.example/");
             Assert.All(report, p => Assert.Contains("misaFen background page", string.Join(" ", p.GetWords().Select(w => w.Text))));
             Assert.Contains("4 006381 333931", sheet);
             Assert.Contains("Embedded attachment page", sheet);
