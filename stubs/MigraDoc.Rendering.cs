@@ -212,7 +212,6 @@ namespace MigraDoc.Rendering
                 if (e is MemoryStream stream)
                 {
                     XImage image = Load(stream);
-                    if (image == null) continue;
                     if (line.Pieces.Count > 0) finish();
                     double scale = Math.Min(1, Math.Min(w / image.PointWidth, maxHeight / image.PointHeight));
                     line.Pieces.Add(new Piece { Image = image, Width = image.PointWidth * scale });
