@@ -102,11 +102,12 @@ namespace MigraDoc.Rendering
             Flow(footer.Items, left, right - left, false);
             double footerHeight = y;
             dry = false;
-            y = height - setup.FooterDistance.Point - footerHeight;
-            Flow(footer.Items, left, right - left, false);
             y = setup.HeaderDistance.Point;
             Flow(header.Items, left, right - left, false);
-            top = y = Math.Max(y, setup.TopMargin.Point);
+            double headerEnd = y;
+            y = height - setup.FooterDistance.Point - footerHeight;
+            Flow(footer.Items, left, right - left, false);
+            top = y = Math.Max(headerEnd, setup.TopMargin.Point);
             bottom = height - setup.BottomMargin.Point;
         }
 
