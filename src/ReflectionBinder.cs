@@ -121,7 +121,7 @@ internal sealed class ReflectionBinder : Binder
 
         for (int i = 0; i < parameters.Length; i++)
         {
-            if (!parameters[i].ParameterType.Equals(args[i].GetType()))
+            if (args[i] == null ? parameters[i].ParameterType.IsValueType : !parameters[i].ParameterType.Equals(args[i].GetType()))
                 return false;
         }
 

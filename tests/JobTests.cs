@@ -19,6 +19,10 @@ namespace misaFen.Tests
             Assert.Equal("Speichern unter", (string)menu["saveas"]);
             Assert.Equal(new[] { "Project Sheet", "Project Report" }, menu["menulist"].Select(i => (string)i["Name"]));
             Assert.Equal(new[] { "Datenblatt Projekte", "Projektbericht" }, menu["menulist"].Select(i => (string)i["Text"]));
+
+            // without lcid the labels fall back to their keys
+            JObject plain = JObject.Parse(Site.Body(Site.Run("List=" + Site.Tasks, "ContextmenuHandler.ashx")));
+            Assert.Equal("Create PDF", (string)plain["foldername"]);
         }
 
         [Fact]
@@ -49,6 +53,10 @@ namespace misaFen.Tests
             Assert.Equal(Row("Build"), Row("30"));
             Assert.NotEqual(Row("Design"), Row("Build"));
             Assert.Matches(@"\d{1,2}\.\d{1,2}\.\d{4} \d{2}\.\d{2}\.\d{2} 1 / 2", string.Join(" ", pages[0].GetWords().Select(w => w.Text)));
+
+            // a landscape list whose view shows no fields still gets its section
+            string nofields = Site.Variant("no-fields", "\"fields\": [ \"Title\", \"Hours\", \"Project\" ]", "\"fields\": []");
+            Assert.Contains("Tasks", Site.Text(Site.Run("List=" + Site.Projects + "&ID=1&View=Project%20Report&lcid=1033", site: nofields)));
         }
 
         [Fact]
@@ -64,6 +72,16 @@ namespace misaFen.Tests
             Assert.Contains("Beta 8.000,25", text);
             Assert.Contains("Summe 20.500,25", text);
             Assert.Contains("1 / 2", text);
+
+            // a page setup without height and width takes its page format; a data cell with two
+            // items keeps both in its own column
+            string variant = Site.Variant("a5-cells", "\"A4\", \"height\": 1, \"width\": 1, \"topmargin\": 30", "\"A5\", \"topmargin\": 30",
+                "\"items\": [ { \"type\": \"Text\", \"items\": [ { \"type\": \"DataField\" } ] } ]",
+                "\"items\": [ { \"type\": \"Text\", \"text\": \"Name\" }, { \"type\": \"Text\", \"items\": [ { \"type\": \"DataField\" } ] } ]");
+            var pages = Site.Pages(Site.Run("List=" + Site.Projects + "&ID=1&View=Project%20Sheet&lcid=1031", site: variant));
+            Assert.Equal(420, pages[0].Width, 0);
+            var words = pages[0].GetWords().ToList();
+            Assert.Equal(words.First(w => w.Text == "Title").BoundingBox.Left, words.First(w => w.Text == "Alpha").BoundingBox.Left, 1);
         }
 
         [Fact]
@@ -74,6 +92,12 @@ namespace misaFen.Tests
             Assert.Contains("Title: Beta", text);
             Assert.Contains("Review", text);
             Assert.DoesNotContain("Alpha", text);
+
+            // a task without a project has no root item: the document holds only its title
+            string orphan = Site.Variant("orphan", "\"Hours\": 4.0, \"Project\": \"2;#Beta\"", "\"Hours\": 4.0");
+            string alone = Site.Text(Site.Run("List=" + Site.Tasks + "&ID=3&View=Project%20Report&lcid=1033", site: orphan));
+            Assert.Contains("Project Report", alone);
+            Assert.DoesNotContain("Title:", alone);
         }
 
         [Fact]

@@ -94,11 +94,11 @@ namespace misaFen.Tests
         {
             string logo = new Uri(System.IO.Path.Combine(Site.Root, "example", "logo.png")).AbsoluteUri;
 
-            var page = PdfReader.Open(Utils.GetImageStreamFromUrl(logo, 90, 0), PdfDocumentOpenMode.Import).Pages[0];
+            var page = PdfReader.Open(Utils.GetImageStreamFromUrl(logo, 90, 0, logo), PdfDocumentOpenMode.Import).Pages[0];
 
             Assert.Equal(90, page.Width.Point, 3);
             Assert.Equal(45, page.Height.Point, 3);
-            Assert.Null(Utils.GetImageStreamFromUrl(logo + ".missing", 90, 0));
+            Assert.Null(Utils.GetImageStreamFromUrl(logo + ".missing", 90, 0, logo));
         }
     }
 }

@@ -29,6 +29,20 @@ namespace misaFen.Tests
         public static string Example { get { return Path.Combine(Root, "example", "site.json"); } }
         public static string Data(string name) { return Path.Combine(Root, "tests", "data", name); }
 
+        /// <summary>A copy of the example site with each text of pairs replaced by the next.</summary>
+        public static string Variant(string name, params string[] pairs)
+        {
+            string text = File.ReadAllText(Example);
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                if (!text.Contains(pairs[i])) throw new ArgumentException(pairs[i]);
+                text = text.Replace(pairs[i], pairs[i + 1]);
+            }
+            string site = Path.Combine(Path.GetTempPath(), "misaFen-" + name + ".json");
+            File.WriteAllText(site, text);
+            return site;
+        }
+
         public static Response Run(string query, string handler = "PDFHandler.aspx", string site = null)
         {
             return Response.Run(site ?? Example, "/_layouts/misaFen/" + handler + "?" + query);

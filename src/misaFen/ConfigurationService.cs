@@ -147,6 +147,9 @@ namespace misaFen
 
         private ConfigurationDocument GetConfigByKey(string key)
         {
+            if (configlist == null)
+                return null;
+
             ConfigurationDocument result;
             configlist.TryGetValue(key, out result);
             return result;

@@ -135,7 +135,7 @@ namespace misaFen
             if (configuration.global != null && configuration.global.localization != null)
             {
                 Localization loc = configuration.global.localization.Where(s => s.key == key).FirstOrDefault();
-                if (loc != null)
+                if (loc != null && !string.IsNullOrEmpty(lcid))
                 {
                     Resource res = loc.resources.Where(s => s.language == this.Language).FirstOrDefault();
                     if (res != null) return res.value;

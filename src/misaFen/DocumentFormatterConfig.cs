@@ -188,9 +188,8 @@ namespace misaFen
                     }
                     else if (parent is Row)
                     {
-                        // datacolumnindex 0 falls back to i, which matches the first cell only if
-                        // it is also the first item.
-                        AddItemToRow(item, parent, (datacolumnindex > 0) ? datacolumnindex : i, dataobject);
+                        // Outside a DataCell (datacolumnindex -1) the item's position picks the cell.
+                        AddItemToRow(item, parent, (datacolumnindex >= 0) ? datacolumnindex : i, dataobject);
                     }
                     else if (parent is Paragraph)
                     {
@@ -508,7 +507,8 @@ namespace misaFen
                     paragraph.AddLineBreak();
                 }
                 // A nonpositive imagemaxdpi becomes 0 before the call.
-                paragraph.AddImage((MemoryStream)Utils.GetImageStreamFromUrl(context.GetFileUrl(item.url), width, (context.Configuration.currentpagesetup.imagemaxdpi > 0) ? context.Configuration.currentpagesetup.imagemaxdpi : 0));
+                MemoryStream image = Utils.GetImageStreamFromUrl(context.GetFileUrl(item.url), width, (context.Configuration.currentpagesetup.imagemaxdpi > 0) ? context.Configuration.currentpagesetup.imagemaxdpi : 0, context.Web.Url);
+                if (image != null) paragraph.AddImage(image);
             }
 
 
@@ -520,7 +520,8 @@ namespace misaFen
                 {
                     paragraph.AddLineBreak();
                 }
-                paragraph.AddImage((MemoryStream)Utils.GetPDFStreamFromUrl(context.GetFileUrl(item.url)));
+                MemoryStream pdf = Utils.GetPDFStreamFromUrl(context.GetFileUrl(item.url), context.Web.Url);
+                if (pdf != null) paragraph.AddImage(pdf);
             }
 
 

@@ -126,12 +126,12 @@ namespace misaFen
         {
             p.LeftIndent = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(x.leftindent);
             p.RightIndent = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(x.rightindent);
-            // A linespacing of exactly 1.0 keeps the inherited rule. The zero default still goes
-            // into this branch and sets Multiple with a spacing of zero.
-            if (x.linespacing != 1.0)
+            // A linespacing left out (0) or of exactly 1.0 keeps the inherited rule; any other
+            // value is a factor of the line height, not a length.
+            if (x.linespacing != 0 && x.linespacing != 1.0)
             {
                 p.LineSpacingRule = MigraDoc.DocumentObjectModel.LineSpacingRule.Multiple;
-                p.LineSpacing = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(x.linespacing);
+                p.LineSpacing = x.linespacing;
             }
 
             p.SpaceBefore = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(x.spacebefore);

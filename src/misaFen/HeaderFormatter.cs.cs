@@ -30,7 +30,8 @@ namespace misaFen
                 // without it.
                 try
                 {
-                    oParagraph.AddImage(Utils.GetPDFStreamFromUrl(_pdf));
+                    System.IO.MemoryStream background = Utils.GetPDFStreamFromUrl(_pdf, context.Web.Url);
+                    if (background != null) oParagraph.AddImage(background);
 
                 }
                 catch

@@ -256,9 +256,9 @@ namespace misaFen
             this._pagesetup = new MigraDoc.DocumentObjectModel.PageSetup();
             this._pagesetup.Orientation = this.orientation;
 
-            // A height or width of exactly 1 means the named page format is used instead of
-            // explicit millimetre dimensions.
-            if ((this.height == 1) || (this.width == 1))
+            // A height or width of exactly 1, or one left out (0), means the named page format is
+            // used instead of explicit millimetre dimensions.
+            if ((this.height == 1) || (this.width == 1) || (this.height == 0) || (this.width == 0))
             {
                 // The enum's zero value is replaced by A4 before converting.
                 if (this.pageformat == 0)
@@ -273,8 +273,7 @@ namespace misaFen
             }
             else
             {
-                // Otherwise height and width are millimetres. Both default to 0 when missing,
-                // which gives a zero-size page.
+                // Otherwise height and width are millimetres.
                 this._pagesetup.PageHeight = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(this.height);
                 this._pagesetup.PageWidth = MigraDoc.DocumentObjectModel.Unit.FromMillimeter(this.width);
             }

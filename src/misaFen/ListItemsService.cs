@@ -82,7 +82,7 @@ namespace misaFen
             {
                 // Lookup values come as "id;#text"; when the value parses with a positive id, only
                 // the id is returned so it can filter the parent list.
-                string value = selecteditem[Field].ToString();
+                string value = Convert.ToString(selecteditem[Field]);
                 try
                 {
                     SPFieldLookupValue lv = new SPFieldLookupValue(selecteditem[Field].ToString());

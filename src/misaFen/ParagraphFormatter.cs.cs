@@ -60,7 +60,8 @@ namespace misaFen
             if (item.Type == PDFContentType.Image)
             {
                 paragraph.AddLineBreak();
-                paragraph.AddImage(Utils.GetImageStreamFromUrl(item.URL, context.Configuration.currentpagesetup.imagewidth, context.Configuration.currentpagesetup.imagemaxdpi > 0 ? context.Configuration.currentpagesetup.imagemaxdpi : 0));
+                System.IO.MemoryStream image = Utils.GetImageStreamFromUrl(item.URL, context.Configuration.currentpagesetup.imagewidth, context.Configuration.currentpagesetup.imagemaxdpi > 0 ? context.Configuration.currentpagesetup.imagemaxdpi : 0, context.Web.Url);
+                if (image != null) paragraph.AddImage(image);
             }
         }
     }

@@ -41,9 +41,8 @@ namespace misaFen
         public void Write()
         {
             table = section.AddTable();
-            // Widths come from the list of the first item; Write assumes at least one item has a
-            // column.
-            Lists list = context.Configuration.document.lists.Where(s => s.listname == items[0].List).FirstOrDefault();
+            // Widths come from the list of the first item; without items none are found.
+            Lists list = context.Configuration.document.lists.Where(s => s.listname == items.Select(i => i.List).FirstOrDefault()).FirstOrDefault();
             foreach (string col in columns)
             {
                 // Columns without a configured width default to 5 mm.
@@ -93,7 +92,8 @@ namespace misaFen
                 {
                     _paragraph.AddLineBreak();
                     // An image max DPI of zero or below is passed as 0.
-                    _paragraph.AddImage(Utils.GetImageStreamFromUrl(item.URL, context.Configuration.currentpagesetup.imagewidth, context.Configuration.currentpagesetup.imagemaxdpi > 0 ? context.Configuration.currentpagesetup.imagemaxdpi : 0));
+                    System.IO.MemoryStream image = Utils.GetImageStreamFromUrl(item.URL, context.Configuration.currentpagesetup.imagewidth, context.Configuration.currentpagesetup.imagemaxdpi > 0 ? context.Configuration.currentpagesetup.imagemaxdpi : 0, context.Web.Url);
+                    if (image != null) _paragraph.AddImage(image);
                 }
                 _index += 1;
                 if (_index > columns.Count - 1)

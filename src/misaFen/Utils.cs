@@ -63,16 +63,18 @@ namespace misaFen
 
         /// <summary>
         /// Downloads an image and wraps it in a one-page PDF that is width points wide. Any failure
-        /// returns null, so callers must check for it.
+        /// returns null, so callers must check for it. The server's own credentials go only to the
+        /// host of weburl.
         /// </summary>
-        public static MemoryStream GetImageStreamFromUrl(string imageurl, double width, int imagemaxdpi)
+        public static MemoryStream GetImageStreamFromUrl(string imageurl, double width, int imagemaxdpi, string weburl)
         {
             try
             {
                 WebRequest webRequest = WebRequest.Create(imageurl);
-                webRequest.Credentials = CredentialCache.DefaultNetworkCredentials;
-                WebResponse webResponse = webRequest.GetResponse();
-                Stream strms = webResponse.GetResponseStream();
+                if (webRequest.RequestUri.Host == new Uri(weburl).Host)
+                    webRequest.Credentials = CredentialCache.DefaultNetworkCredentials;
+                using WebResponse webResponse = webRequest.GetResponse();
+                using Stream strms = webResponse.GetResponseStream();
                 MemoryStream PFDImage = new MemoryStream();
 
                 using (MemoryStream tempPDF = new MemoryStream())
@@ -150,16 +152,17 @@ namespace misaFen
 
         /// <summary>
         /// Returns the raw downloaded bytes, rewound to the start so they can be read. Any failure
-        /// returns null.
+        /// returns null. The server's own credentials go only to the host of weburl.
         /// </summary>
-        public static MemoryStream GetPDFStreamFromUrl(string imageurl)
+        public static MemoryStream GetPDFStreamFromUrl(string imageurl, string weburl)
         {
             try
             {
                 WebRequest webRequest = WebRequest.Create(imageurl);
-                webRequest.Credentials = CredentialCache.DefaultNetworkCredentials;
-                WebResponse webResponse = webRequest.GetResponse();
-                Stream strms = webResponse.GetResponseStream();
+                if (webRequest.RequestUri.Host == new Uri(weburl).Host)
+                    webRequest.Credentials = CredentialCache.DefaultNetworkCredentials;
+                using WebResponse webResponse = webRequest.GetResponse();
+                using Stream strms = webResponse.GetResponseStream();
                 MemoryStream PFDImage = new MemoryStream();
 
                 byte[] bytes = new byte[8 * 1024];
