@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -120,8 +119,7 @@ namespace misaFen.Tests
         [Fact]
         public void Failing_configured_layout_answers_the_error_pdf()
         {
-            string site = Path.Combine(Path.GetTempPath(), "misaFen-bad-colour.json");
-            File.WriteAllText(site, File.ReadAllText(Site.Example).Replace("\"FF1F3864\"", "\"not hex\""));
+            string site = Site.Variant("bad-colour", "\"FF1F3864\"", "\"not hex\"");
 
             string text = Site.Text(Site.Run("List=" + Site.Projects + "&ID=1&View=Project%20Sheet&lcid=1033", site: site));
 
