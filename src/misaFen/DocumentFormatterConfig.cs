@@ -493,7 +493,7 @@ namespace misaFen
                 {
                     paragraph.AddLineBreak();
                 }
-                paragraph.AddImage((MemoryStream)Utils.GetEAND13Stream(item.text, width));
+                paragraph.AddImage((MemoryStream)Utils.GetEAN13Stream(item.text, width));
             }
 
             // Image
@@ -583,7 +583,7 @@ namespace misaFen
             // empty string.
             if (s.StartsWith("{Total["))
             {
-                int index = GetSaveIndexFromString(s, ci.columnobjects.totals.Count);
+                int index = GetSafeIndexFromString(s, ci.columnobjects.totals.Count);
                 s = (index == -1) ? "" : GetFormattedString(ci.columnobjects.totals[index], item.format);
             }
 
@@ -593,7 +593,7 @@ namespace misaFen
             }
             if (s.StartsWith("{Column["))
             {
-                int index = GetSaveIndexFromString(s, ci.columnobjects.names.Count);
+                int index = GetSafeIndexFromString(s, ci.columnobjects.names.Count);
                 s = (index == -1) ? "" : ci.columnobjects.names[index];
             }
 
@@ -616,20 +616,20 @@ namespace misaFen
         /// Returns the number between the first [ and ], or -1 if it is missing, empty, not a
         /// number or not below listcount.
         /// </summary>
-        private int GetSaveIndexFromString(string text, int listcount)
+        private int GetSafeIndexFromString(string text, int listcount)
         {
             int index = -1;
 
-            int openingsquerbracket = text.IndexOf("[");
-            int closingsquerbracket = text.IndexOf("]");
+            int openingsquarebracket = text.IndexOf("[");
+            int closingsquarebracket = text.IndexOf("]");
 
             // Also rejects empty brackets, as in "[]" where the opening index equals closing minus
             // one.
-            if (openingsquerbracket >= closingsquerbracket - 1) return index;
+            if (openingsquarebracket >= closingsquarebracket - 1) return index;
 
             try
             {
-                int i = int.Parse(text.Substring(openingsquerbracket + 1, closingsquerbracket - openingsquerbracket - 1));
+                int i = int.Parse(text.Substring(openingsquarebracket + 1, closingsquarebracket - openingsquarebracket - 1));
                 if (i < listcount) index = i;
             } catch {}
 

@@ -207,11 +207,11 @@ namespace misaFen
             hl.AddFormattedText("info@support.example");
 
             // The renderer is created with unicode false and always embeds fonts.
-            MigraDoc.Rendering.PdfDocumentRenderer pdfrendeder = new MigraDoc.Rendering.PdfDocumentRenderer(false, PdfSharp.Pdf.PdfFontEmbedding.Always);
-            pdfrendeder.Document = document;
-            pdfrendeder.RenderDocument();
+            MigraDoc.Rendering.PdfDocumentRenderer pdfrenderer = new MigraDoc.Rendering.PdfDocumentRenderer(false, PdfSharp.Pdf.PdfFontEmbedding.Always);
+            pdfrenderer.Document = document;
+            pdfrenderer.RenderDocument();
             System.IO.MemoryStream mstream = new System.IO.MemoryStream();
-            pdfrendeder.PdfDocument.Save(mstream, false);
+            pdfrenderer.PdfDocument.Save(mstream, false);
             pdfcontent.Content = mstream.ToArray();
             mstream.Close();
 

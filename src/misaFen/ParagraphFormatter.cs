@@ -24,7 +24,7 @@ namespace misaFen
                 // exist in the document.
                 paragraph.Style= "Text-" + item.Level.ToString();
             }
-            FormattParagraphItem(item, paragraph, true);
+            FormatParagraphItem(item, paragraph, true);
             lastItemID = item.ItemID;
         }
 
@@ -33,7 +33,7 @@ namespace misaFen
         /// <summary>
         /// withcolumn prefixes the text with "Column: ".
         /// </summary>
-        private void FormattParagraphItem(PDFContentItem item, Paragraph paragraph, bool withcolumn)
+        private void FormatParagraphItem(PDFContentItem item, Paragraph paragraph, bool withcolumn)
         {
             string _text = item.Text;
             if (item.Type == PDFContentType.DocumentTitle)

@@ -75,24 +75,24 @@ namespace misaFen
                     webRequest.Credentials = CredentialCache.DefaultNetworkCredentials;
                 using WebResponse webResponse = webRequest.GetResponse();
                 using Stream strms = webResponse.GetResponseStream();
-                MemoryStream PFDImage = new MemoryStream();
+                MemoryStream pdfStream = new MemoryStream();
 
-                using (MemoryStream tempPDF = new MemoryStream())
+                using (MemoryStream tempImage = new MemoryStream())
                 {
                     byte[] bytes = new byte[8 * 1024];
                     int n;
                     while ((n = strms.Read(bytes, 0, bytes.Length)) > 0)
                     {
-                        tempPDF.Write(bytes, 0, n);
+                        tempImage.Write(bytes, 0, n);
                     }
-                    tempPDF.Seek(0, SeekOrigin.Begin);
+                    tempImage.Seek(0, SeekOrigin.Begin);
 
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
-                    // OnLoad decodes the image fully while tempPDF is still open, before the using
+                    // OnLoad decodes the image fully while tempImage is still open, before the using
                     // block disposes it.
                     bi.CacheOption = BitmapCacheOption.OnLoad;
-                    bi.StreamSource = tempPDF;
+                    bi.StreamSource = tempImage;
                     if (imagemaxdpi > 0)
                     {
                         // The dpi is capped at 10. For example, width 288 pt at 10 dpi decodes to
@@ -114,11 +114,11 @@ namespace misaFen
                         XGraphics xGraphics = XGraphics.FromPdfPage(pdfPage);
                         // A half-point inset on every side keeps the image inside the page box.
                         xGraphics.DrawImage(myImage, 0.5, 0.5, pdfPage.Width.Point - 1, pdfPage.Height.Point - 1);
-                        // false keeps PFDImage open for the caller.
-                        PDFImage.Save(PFDImage, false);
+                        // false keeps pdfStream open for the caller.
+                        PDFImage.Save(pdfStream, false);
                     }
                 }
-                return PFDImage;
+                return pdfStream;
             }
             catch { return null; }
         }
@@ -126,9 +126,9 @@ namespace misaFen
         /// EAN-13 barcode on a page whose height is width/24. For example, width 240 gives a page
         /// 10 pt high with a 10 pt font.
         /// </summary>
-        public static MemoryStream GetEAND13Stream(string text, double width)
+        public static MemoryStream GetEAN13Stream(string text, double width)
         {
-            MemoryStream PFDImage = new MemoryStream();
+            MemoryStream pdfStream = new MemoryStream();
             PdfDocument PDFImage = new PdfDocument();
             PdfPage barcodePage = PDFImage.AddPage();
 
@@ -145,8 +145,8 @@ namespace misaFen
             XFont barCodeFont = new XFont("Courier New", barcodePage.Width.Point / 24, XFontStyleEx.Regular);
             xGraphics.DrawBarCode(ean13, XBrushes.Black, barCodeFont, new XPoint(0.5, 0.5));
 
-            PDFImage.Save(PFDImage, false);
-            return PFDImage;
+            PDFImage.Save(pdfStream, false);
+            return pdfStream;
         }
 
 
@@ -163,16 +163,16 @@ namespace misaFen
                     webRequest.Credentials = CredentialCache.DefaultNetworkCredentials;
                 using WebResponse webResponse = webRequest.GetResponse();
                 using Stream strms = webResponse.GetResponseStream();
-                MemoryStream PFDImage = new MemoryStream();
+                MemoryStream pdfStream = new MemoryStream();
 
                 byte[] bytes = new byte[8 * 1024];
                 int n;
                 while ((n = strms.Read(bytes, 0, bytes.Length)) > 0)
                 {
-                    PFDImage.Write(bytes, 0, n);
+                    pdfStream.Write(bytes, 0, n);
                 }
-                PFDImage.Seek(0, SeekOrigin.Begin);
-                return PFDImage;
+                pdfStream.Seek(0, SeekOrigin.Begin);
+                return pdfStream;
             }
             catch { return null; }
         }
