@@ -35,9 +35,9 @@ namespace misaFen
                 p._pagesetup.Orientation = p.orientation;
                 // Page format is converted to points by PDFsharp, while margins are configured in
                 // millimetres.
-                PdfSharp.Drawing.XSize ac = PdfSharp.PageSizeConverter.ToSize(p.pageformat);
-                p._pagesetup.PageHeight = Unit.FromPoint(ac.Height);
-                p._pagesetup.PageWidth = Unit.FromPoint(ac.Width);
+                PdfSharp.Drawing.XSize pagesize = PdfSharp.PageSizeConverter.ToSize(p.pageformat);
+                p._pagesetup.PageHeight = Unit.FromPoint(pagesize.Height);
+                p._pagesetup.PageWidth = Unit.FromPoint(pagesize.Width);
                 p._pagesetup.TopMargin = Unit.FromMillimeter(p.topmargin);
                 p._pagesetup.RightMargin = Unit.FromMillimeter(p.rightmargin);
                 p._pagesetup.BottomMargin = Unit.FromMillimeter(p.bottommargin);

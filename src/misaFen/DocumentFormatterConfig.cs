@@ -145,9 +145,9 @@ namespace misaFen
             {
                 // Counts of each template kind among these siblings, passed on so AddDataItems can
                 // split the data between them.
-                int trenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataList).Count();
-                int irenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataTable).Count();
-                int rrenderedtemplatecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataItem).Count();
+                int datalistcount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataList).Count();
+                int datatablecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataTable).Count();
+                int dataitemcount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataItem).Count();
 
                 // One counter shared by all three template kinds; it advances by one for every
                 // template item whatever its kind.
@@ -164,15 +164,15 @@ namespace misaFen
                     {
                         // A DataList nested under a row takes the row's tables; at the top level
                         // the data is already the table list.
-                        AddDataItems(item, parent, (dataobject is List<ContentTable>) ? dataobject : ((ContentRow)dataobject).tables, trenderedtemplatecount, templateindex += 1);
+                        AddDataItems(item, parent, (dataobject is List<ContentTable>) ? dataobject : ((ContentRow)dataobject).tables, datalistcount, templateindex += 1);
                     }
                     else if ((int)item.template == (int)ContentItemDataTemplate.DataTable)
                     {
-                        AddDataItems(item, parent, dataobject, irenderedtemplatecount, templateindex += 1);
+                        AddDataItems(item, parent, dataobject, datatablecount, templateindex += 1);
                     }
                     else if ((int)item.template == (int)ContentItemDataTemplate.DataItem)
                     {
-                        AddDataItems(item, parent, dataobject, rrenderedtemplatecount, templateindex += 1);
+                        AddDataItems(item, parent, dataobject, dataitemcount, templateindex += 1);
                     }
                     else if (parent is Section && item.location == ContentItemLocation.Page)
                     {
@@ -220,8 +220,8 @@ namespace misaFen
                 // throw.
                 if (index < row.Table.Columns.Count)
                 {
-                    Cell col = row[index];
-                    Paragraph par = col.AddParagraph(T(item));
+                    Cell cell = row[index];
+                    Paragraph par = cell.AddParagraph(ResolveText(item));
                     par.Style = item.style;
                     p = par;
                 }
@@ -286,7 +286,7 @@ namespace misaFen
                 }
                 else
                 {
-                    Paragraph tmp = hf.AddParagraph(T(item));
+                    Paragraph tmp = hf.AddParagraph(ResolveText(item));
                     tmp.Style = item.style;
                     p = tmp;
                 }
@@ -307,17 +307,17 @@ namespace misaFen
                 ((Section)parent).AddPageBreak();
             }
 
-            DocumentObject sec = null;
+            DocumentObject p = null;
 
             if ((int)item.type == (int)ContentItemType.Text)
             {
                 if ((int)item.position != 0)
                 {
-                    sec = GetParagraphFromTextFrame(item, ((Section)parent).AddTextFrame());
+                    p = GetParagraphFromTextFrame(item, ((Section)parent).AddTextFrame());
                 }
                 else
                 {
-                    sec = ((Section)parent).AddParagraph(T(item), item.style);
+                    p = ((Section)parent).AddParagraph(ResolveText(item), item.style);
                 }
             }
 
@@ -358,10 +358,10 @@ namespace misaFen
                         ta.AddColumn(Unit.FromMillimeter(col.width));
                 }
 
-                sec = ta;
+                p = ta;
             }
 
-            AddItems(item.items, sec, dataobject);
+            AddItems(item.items, p, dataobject);
         }
 
 
@@ -437,7 +437,7 @@ namespace misaFen
 
             if ((int)item.type == (int)ContentItemType.Paragraph || (int)item.type == (int)ContentItemType.MultilineParagraph)
             {
-                string tt = T(item);
+                string tt = ResolveText(item);
 
                 // These exact texts become live page-number and page-count fields instead of
                 // literal text.
@@ -479,7 +479,7 @@ namespace misaFen
             if ((int)item.type == (int)ContentItemType.Link)
             {
                 Hyperlink hyperlink = ((Paragraph)parent).AddHyperlink(item.url, HyperlinkType.Web);
-                hyperlink.AddFormattedText(T(item));
+                hyperlink.AddFormattedText(ResolveText(item));
             }
 
             // EAN13 barcode
@@ -545,14 +545,14 @@ namespace misaFen
                 ((Shape)tf).Width = Unit.FromMillimeter(item.width);
             }
 
-            Paragraph p = tf.AddParagraph(T(item));
+            Paragraph p = tf.AddParagraph(ResolveText(item));
             p.Style = item.style;
             return p;
         }
 
 
         // Get a string with certain rules
-        private string T(ContentItemJson item)
+        private string ResolveText(ContentItemJson item)
         {
             string s = string.IsNullOrEmpty(item.text) ? "" : item.text;
 

@@ -346,8 +346,8 @@ namespace misaFen
 
             // Finds the first equality condition in the view query so that it can be replaced by
             // the relation filter.
-            int msin = spquery.Query.IndexOf("<Eq>");
-            int msout = spquery.Query.IndexOf("</Eq>");
+            int eqstart = spquery.Query.IndexOf("<Eq>");
+            int eqend = spquery.Query.IndexOf("</Eq>");
 
             string filter = "";
 
@@ -356,11 +356,11 @@ namespace misaFen
             string query1 = "<Where>" + filter + "</Where>";
 
             // combine the query and the filter (view filter and the condition)
-            if (msin > -1 && msout > -1 && !querybyid)
+            if (eqstart > -1 && eqend > -1 && !querybyid)
             {
                 // Keeps the view's ordering and any other clauses, replacing only the first <Eq>
                 // element; the 5 skips the length of "</Eq>".
-                query1 = spquery.Query.Substring(0, msin) + filter + spquery.Query.Substring(msout + 5);
+                query1 = spquery.Query.Substring(0, eqstart) + filter + spquery.Query.Substring(eqend + 5);
             }
 
             // With allbyview set, the view's own query is used unchanged and the relation filter

@@ -27,10 +27,10 @@ namespace misaFen
             Document document = new Document();
             DocumentStyles.ApplyStyles(document, context.Configuration.document);
 
-            ListService listservice_dt = new ListService() { context = context };
+            ListService listservice = new ListService() { context = context };
             PDFContentDocument doc = new PDFContentDocument() { context = context };
         
-            listservice_dt.GetDocument(doc);
+            listservice.GetDocument(doc);
             
             ISectionFormatter sectionformatter = new SectionFormatterLines() { context = context, document = document };
             // Tracks the previous item's list so a change of landscape list starts a new section.

@@ -177,7 +177,7 @@ namespace misaFen
             catch { return null; }
         }
 
-        #region portionformat model + eval notice
+        #region eval notice
         /// <summary>
         /// The banner goes on the primary and first-page headers, and only when the licence is not
         /// valid.
