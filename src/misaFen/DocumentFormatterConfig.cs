@@ -55,7 +55,7 @@ namespace misaFen
 
             // A DataList repeats its children once per table, with ci holding that table's name
             // and column data.
-            if ((int)item.template == (int)ContentItemDataTemplate.DataList)
+            if (item.template == ContentItemDataTemplate.DataList)
             {
                 List<ContentTable> tables = (List<ContentTable>)dataobject;
                 int k = 0;
@@ -76,7 +76,7 @@ namespace misaFen
                     k += 1;
                 }
             }
-            else if ((int)item.template == (int)ContentItemDataTemplate.DataTable)
+            else if (item.template == ContentItemDataTemplate.DataTable)
             {
                 // Reset so cell numbering restarts for each table and again after each row below.
                 datacolumnindex = -1;
@@ -99,7 +99,7 @@ namespace misaFen
                     k += 1;
                 }
             }
-            else if ((int)item.template == (int)ContentItemDataTemplate.DataItem)
+            else if (item.template == ContentItemDataTemplate.DataItem)
             {
                 // A DataItem repeats its children once per cell of the row, with k as the column
                 // position.
@@ -114,7 +114,7 @@ namespace misaFen
                     {
                         // Only DataCell templates advance the column counter that AddItems uses to
                         // pick the target cell.
-                        if ((int)item.type == (int)ContentItemType.DataCell)
+                        if (item.type == ContentItemType.DataCell)
                             datacolumnindex += 1;
 
                         ci.text = extitem.Text;
@@ -145,9 +145,9 @@ namespace misaFen
             {
                 // Counts of each template kind among these siblings, passed on so AddDataItems can
                 // split the data between them.
-                int datalistcount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataList).Count();
-                int datatablecount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataTable).Count();
-                int dataitemcount = items.Where(p => (int)p.template == (int)ContentItemDataTemplate.DataItem).Count();
+                int datalistcount = items.Where(p => p.template == ContentItemDataTemplate.DataList).Count();
+                int datatablecount = items.Where(p => p.template == ContentItemDataTemplate.DataTable).Count();
+                int dataitemcount = items.Where(p => p.template == ContentItemDataTemplate.DataItem).Count();
 
                 // One counter shared by all three template kinds; it advances by one for every
                 // template item whatever its kind.
@@ -160,17 +160,17 @@ namespace misaFen
                     {
                         AddItemToDocument(item, parent, dataobject);
                     }
-                    else if ((int)item.template == (int)ContentItemDataTemplate.DataList)
+                    else if (item.template == ContentItemDataTemplate.DataList)
                     {
                         // A DataList nested under a row takes the row's tables; at the top level
                         // the data is already the table list.
                         AddDataItems(item, parent, (dataobject is List<ContentTable>) ? dataobject : ((ContentRow)dataobject).tables, datalistcount, templateindex += 1);
                     }
-                    else if ((int)item.template == (int)ContentItemDataTemplate.DataTable)
+                    else if (item.template == ContentItemDataTemplate.DataTable)
                     {
                         AddDataItems(item, parent, dataobject, datatablecount, templateindex += 1);
                     }
-                    else if ((int)item.template == (int)ContentItemDataTemplate.DataItem)
+                    else if (item.template == ContentItemDataTemplate.DataItem)
                     {
                         AddDataItems(item, parent, dataobject, dataitemcount, templateindex += 1);
                     }
@@ -234,7 +234,7 @@ namespace misaFen
         {
             DocumentObject p = null;
 
-            if ((int)item.type == (int)ContentItemType.Row)
+            if (item.type == ContentItemType.Row)
             {
                 p = ((Table)parent).AddRow();
             }
@@ -277,10 +277,10 @@ namespace misaFen
             hf = (item.location == ContentItemLocation.Footer) ? ((Section)parent).Footers.Primary : hf;
             hf = (item.location == ContentItemLocation.FooterOdd) ? ((Section)parent).Footers.FirstPage : hf;
 
-            if ((int)item.type == (int)ContentItemType.Text)
+            if (item.type == ContentItemType.Text)
             {
-                // Any nonzero position places the text in a positioned frame; 0 adds it inline.
-                if ((int)item.position != 0)
+                // Any position but Normal puts the text in a frame; Normal adds it inline.
+                if (item.position != ContentItemPosition.Normal)
                 {
                     p = GetParagraphFromTextFrame(item, hf.AddTextFrame());
                 }
@@ -302,16 +302,16 @@ namespace misaFen
         /// </summary>
         private void AddItemToSection(ContentItemJson item, DocumentObject parent, object dataobject)
         {
-            if ((int)item.type == (int)ContentItemType.Page)
+            if (item.type == ContentItemType.Page)
             {
                 ((Section)parent).AddPageBreak();
             }
 
             DocumentObject p = null;
 
-            if ((int)item.type == (int)ContentItemType.Text)
+            if (item.type == ContentItemType.Text)
             {
-                if ((int)item.position != 0)
+                if (item.position != ContentItemPosition.Normal)
                 {
                     p = GetParagraphFromTextFrame(item, ((Section)parent).AddTextFrame());
                 }
@@ -321,7 +321,7 @@ namespace misaFen
                 }
             }
 
-            if ((int)item.type == (int)ContentItemType.Table)
+            if (item.type == ContentItemType.Table)
             {
                 // Paddings and indent start at zero so a table without a matching style has no
                 // default spacing.
@@ -383,16 +383,16 @@ namespace misaFen
                 width = initem.width
             };
 
-            // A DataField takes its kind from the cell type: 2 link, 1 image, 0 plain text.
-            if ((int)item.type == (int)ContentItemType.DataField)
+            // A DataField takes its kind from the cell type: hyperlink, image or plain text.
+            if (item.type == ContentItemType.DataField)
             { 
-                if ((int)ci.type == 2)
+                if (ci.type == ContentType.Hyperlink)
                     item.type = ContentItemType.Link;
 
-                if ((int)ci.type == 1)
+                if (ci.type == ContentType.Image)
                     item.type = ContentItemType.Image;
 
-                if ((int)ci.type == 0)
+                if (ci.type == ContentType.Text)
                     item.type = ContentItemType.Paragraph;
 
                 item.text = ci.text;
@@ -410,24 +410,24 @@ namespace misaFen
                     item.text = GetFormattedString((decimal)ci.value, item.format);
                 }
 
-                // A nonzero astype in the layout overrides the cell type, and the text becomes the
-                // url for links, images, PDFs and barcodes.
-                if ((int)item.astype != 0)
+                // An astype other than Default in the layout overrides the cell type, and the text
+                // becomes the url for links, images, PDFs and barcodes.
+                if (item.astype != ContentItemAsType.Default)
                 {
-                    if ((int)item.astype == 3)
+                    if (item.astype == ContentItemAsType.Hyperlink)
                         item.type = ContentItemType.Link;
 
-                    if ((int)item.astype == 1)
+                    if (item.astype == ContentItemAsType.Image)
                         item.type = ContentItemType.Image;
 
-                    if ((int)item.astype == 2)
+                    if (item.astype == ContentItemAsType.ImageText)
                         item.type = ContentItemType.MultilineParagraph;
 
-                    if ((int)item.astype == 4)
+                    if (item.astype == ContentItemAsType.PDF)
                         item.type = ContentItemType.EmbeddedPDF;
 
                     // Barcode
-                    if ((int)item.astype == 5)
+                    if (item.astype == ContentItemAsType.EAN13)
                         item.type = ContentItemType.EAN13;
 
                     item.url = item.text;
@@ -435,7 +435,7 @@ namespace misaFen
 
             }
 
-            if ((int)item.type == (int)ContentItemType.Paragraph || (int)item.type == (int)ContentItemType.MultilineParagraph)
+            if (item.type == ContentItemType.Paragraph || item.type == ContentItemType.MultilineParagraph)
             {
                 string tt = ResolveText(item);
 
@@ -455,19 +455,19 @@ namespace misaFen
                 }
             }
 
-            if ((int)item.type == (int)ContentItemType.Tab)
+            if (item.type == ContentItemType.Tab)
             {
                 ((Paragraph)parent).AddTab();
             }
 
-            if ((int)item.type == (int)ContentItemType.Break)
+            if (item.type == ContentItemType.Break)
             {
                 ((Paragraph)parent).AddLineBreak();
             }
 
             // Starts a new line only when the paragraph already has content, so it never opens
             // with a blank line.
-            if ((int)item.type == (int)ContentItemType.NewParagraph)
+            if (item.type == ContentItemType.NewParagraph)
             {
                 Paragraph paragraph = (Paragraph)parent;
                 if (paragraph.Elements.Count > 0)
@@ -476,14 +476,14 @@ namespace misaFen
                 }
             }
 
-            if ((int)item.type == (int)ContentItemType.Link)
+            if (item.type == ContentItemType.Link)
             {
                 Hyperlink hyperlink = ((Paragraph)parent).AddHyperlink(item.url, HyperlinkType.Web);
                 hyperlink.AddFormattedText(ResolveText(item));
             }
 
             // EAN13 barcode
-            if ((int)item.type == (int)ContentItemType.EAN13)
+            if (item.type == ContentItemType.EAN13)
             {
                 // A width of 1 means the page setup's default image width.
                 double width = (item.width == 1) ? context.Configuration.currentpagesetup.imagewidth : item.width;
@@ -493,11 +493,11 @@ namespace misaFen
                 {
                     paragraph.AddLineBreak();
                 }
-                paragraph.AddImage((MemoryStream)Utils.GetEAN13Stream(item.text, width));
+                paragraph.AddImage(Utils.GetEAN13Stream(item.text, width));
             }
 
             // Image
-            if ((int)item.type == (int)ContentItemType.Image)
+            if (item.type == ContentItemType.Image)
             {
                 double width = (item.width == 1) ? context.Configuration.currentpagesetup.imagewidth : item.width;
 
@@ -513,7 +513,7 @@ namespace misaFen
 
 
             // Embedded PDF
-            if ((int)item.type == (int)ContentItemType.EmbeddedPDF)
+            if (item.type == ContentItemType.EmbeddedPDF)
             {
                 Paragraph paragraph = (Paragraph)parent;
                 if (paragraph.Elements.Count > 0)
@@ -531,10 +531,10 @@ namespace misaFen
 
         private Paragraph GetParagraphFromTextFrame(ContentItemJson item, TextFrame tf)
         {
-            // Position 2 anchors the frame to the current line and character; other nonzero values
-            // anchor it to the page.
-            tf.RelativeVertical = ((int)item.position == 2) ? RelativeVertical.Line : RelativeVertical.Page;
-            tf.RelativeHorizontal = ((int)item.position == 2) ? RelativeHorizontal.Character : RelativeHorizontal.Page;
+            // AbsolutePosition anchors the frame to the current line and character; AbsolutePage
+            // anchors it to the page.
+            tf.RelativeVertical = (item.position == ContentItemPosition.AbsolutePosition) ? RelativeVertical.Line : RelativeVertical.Page;
+            tf.RelativeHorizontal = (item.position == ContentItemPosition.AbsolutePosition) ? RelativeHorizontal.Character : RelativeHorizontal.Page;
 
             tf.MarginTop = Unit.FromMillimeter(item.top);
             tf.MarginLeft = Unit.FromMillimeter(item.left);
@@ -542,7 +542,7 @@ namespace misaFen
             // Widths of 1 or less keep the frame's default width.
             if (item.width > 1)
             {
-                ((Shape)tf).Width = Unit.FromMillimeter(item.width);
+                tf.Width = Unit.FromMillimeter(item.width);
             }
 
             Paragraph p = tf.AddParagraph(ResolveText(item));

@@ -16,9 +16,8 @@ namespace misaFen
         /// </summary>
         public void InitFormatters()
         {
-            var local = paragraphFormatter;
-            if (local == null) {
-                local = new ParagraphFormatter() { context = this.context };
+            if (paragraphFormatter == null) {
+                paragraphFormatter = new ParagraphFormatter() { context = this.context };
             }
             if (footerFormatter == null) {
                 footerFormatter = new FooterFormatter() { context = this.context };
@@ -26,7 +25,6 @@ namespace misaFen
             if (headerFormatter == null) {
                 headerFormatter = new HeaderFormatter() { context = this.context };
             }
-            paragraphFormatter = local;
         }
     }
 }

@@ -169,7 +169,7 @@ namespace misaFen
                 p.TabStops.ClearAll();
                 foreach (TabStopJson t in x.tabstops)
                 {
-                    _ = p.AddTabStop(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(t.position), t.alignment);
+                    p.AddTabStop(MigraDoc.DocumentObjectModel.Unit.FromMillimeter(t.position), t.alignment);
                 }
             }
         }

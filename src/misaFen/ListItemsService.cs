@@ -193,7 +193,7 @@ namespace misaFen
                     string value = string.Empty;
                     decimal decval = 0;
                     decimal? def = null;
-                    var od = null as double?;
+                    double? od = null;
                     var dd = DateTime.MinValue;
 
                     try
@@ -205,7 +205,7 @@ namespace misaFen
                         {
                             // Numeric fields are passed on as decimals so the formatter can total
                             // or format them.
-                            def = od==null?null:(decimal?)od;
+                            def = (decimal?)od;
                         }
                         else
                         {

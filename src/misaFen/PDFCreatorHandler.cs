@@ -11,7 +11,7 @@ namespace misaFen
             // A configured content section selects the configurable layout; without one the V2
             // creator is used.
             IPDFCreator pdfcreator = context.Configuration.document.content != null 
-                ? (IPDFCreator) new PDFCreator_Config {context = this.context, pdfcontent = this.pdfcontent}
+                ? new PDFCreator_Config {context = this.context, pdfcontent = this.pdfcontent}
                 : new PDFCreator_V2 { context = this.context, pdfcontent = this.pdfcontent };
 
             pdfcreator.GetPDF();

@@ -45,15 +45,15 @@ namespace misaFen
                     if (li != null && !string.IsNullOrEmpty(li.format))
                     {
                         // A landscape list switches to table formatting when coming from portrait,
-                        // at a type 4 item, or at a new list; each switch writes the pending
+                        // at a list title, or at a new list; each switch writes the pending
                         // section first.
-                        if (li.format == "landscape" && (sectionformatter.IsPortrait() || (int)item.Type == 4 || lastlist != item.List))
+                        if (li.format == "landscape" && (sectionformatter.IsPortrait() || item.Type == PDFContentType.Title || lastlist != item.List))
                         {
                             sectionformatter.Write();	
                             sectionformatter = new SectionFormatterTable() { context = context, document = document };
                         }
                     }
-                    else if (!sectionformatter.IsPortrait() || (li != null && li.pagebreak && (int)item.Type == 4))
+                    else if (!sectionformatter.IsPortrait() || (li != null && li.pagebreak && item.Type == PDFContentType.Title))
                     {
                         sectionformatter.Write();
                         sectionformatter = new SectionFormatterLines() { context = context, document = document };

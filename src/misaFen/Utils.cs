@@ -107,7 +107,7 @@ namespace misaFen
                         PdfPage pdfPage = PDFImage.AddPage();
                         // Height keeps the aspect ratio. For example, a 400x200 px image at width
                         // 288 gives ratio 0.72 and height 144 pt.
-                        double ratio = (double)width / myImage.PixelWidth;
+                        double ratio = width / myImage.PixelWidth;
                         double height = myImage.PixelHeight * ratio;
                         pdfPage.Width = new XUnit(width, XGraphicsUnit.Point);
                         pdfPage.Height = new XUnit(height, XGraphicsUnit.Point);
